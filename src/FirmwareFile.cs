@@ -375,8 +375,8 @@ namespace MixFirmware
             {
                 return;
             }
-            // An empty directory path places the entry at the archive root.
-            zip.AddFileStream(name, String.Empty, stream);
+            // The entry is placed at the archive root.
+            zip.AddEntry(name, stream);
         }
 
         /// <summary>

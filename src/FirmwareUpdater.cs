@@ -5,7 +5,7 @@ using System.Xml;
 using MixCommon;
 using MixFirmware.Properties;
 using MixHardware;
-using SystemVerifier;
+using static MixFirmware.SystemVerifier;
 
 namespace MixFirmware
 {

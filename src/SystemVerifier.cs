@@ -95,6 +95,7 @@ namespace MixFirmware
                 // to SREC-format, the ok variable will be false and the user
                 // will be notified with the general "Could not validate.. "
                 // message.
+                errMessage = "File could not be validated.";
             }
             catch (Exception ex)
             {
