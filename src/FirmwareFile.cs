@@ -375,7 +375,9 @@ namespace MixFirmware
             {
                 return;
             }
-            // The entry is placed at the archive root.
+            // The entry is placed at the archive root. AddEntry reads from the stream's position,
+            // so it is rewound to write the whole stream.
+            stream.Position = 0;
             zip.AddEntry(name, stream);
         }
 

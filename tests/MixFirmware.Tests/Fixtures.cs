@@ -105,41 +105,51 @@ namespace MixFirmware.Tests
         }
 
         /// <summary>
-        /// Runs show as the host does, answering the file type form with OK and closing the wizard
-        /// once its Cancel button has turned into Finish or Close.
+        /// Runs show as the host does, with boxes answered and the wizard closed when it may be.
         /// </summary>
         public static T Modal<T>(Func<T> show)
         {
-            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
-            {
-                timer.Tick += delegate
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        Button cancel = form.CancelButton as Button;
-                        if (form is FirmwareFileTypeForm)
-                            form.DialogResult = DialogResult.OK;
-                        else if (form is Wizard && cancel.Enabled && cancel.Text != "Cancel")
-                            form.Close();
-                    }
-                };
-                timer.Start();
+            using (Answer(true))
                 return show();
-            }
         }
 
         /// <summary>
-        /// Handles the UI thread's messages until the condition holds.
+        /// Handles the UI thread's messages until the condition holds, with boxes answered.
         /// </summary>
         public static void Pump(Func<bool> until)
         {
             DateTime end = DateTime.Now.AddSeconds(30);
-            while (!until())
+            using (Answer(false))
             {
-                Assert.True(DateTime.Now < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
+                while (!until())
+                {
+                    Assert.True(DateTime.Now < end, "timed out");
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
             }
+        }
+
+        /// <summary>
+        /// Answers the file type form with OK and closes any other box at once; with closeWizard,
+        /// closes the wizard too once its Cancel button has turned into Finish or Close.
+        /// </summary>
+        static System.Windows.Forms.Timer Answer(bool closeWizard)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    Button cancel = form.CancelButton as Button;
+                    if (form is FirmwareFileTypeForm)
+                        form.DialogResult = DialogResult.OK;
+                    else if (!(form is Wizard) || closeWizard && cancel.Enabled && cancel.Text != "Cancel")
+                        form.Close();
+                }
+            };
+            timer.Start();
+            return timer;
         }
     }
 }
