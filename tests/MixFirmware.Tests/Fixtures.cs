@@ -132,11 +132,13 @@ namespace MixFirmware.Tests
 
         /// <summary>
         /// Answers the file type form with OK and closes any other box at once; with closeWizard,
-        /// closes the wizard too once its Cancel button has turned into Finish or Close.
+        /// closes the wizard too once its Cancel button has turned into Finish or Close, and ends
+        /// one that is still open after 30 seconds.
         /// </summary>
         static System.Windows.Forms.Timer Answer(bool closeWizard)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            DateTime end = DateTime.Now.AddSeconds(30);
             timer.Tick += delegate
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
@@ -146,6 +148,8 @@ namespace MixFirmware.Tests
                         form.DialogResult = DialogResult.OK;
                     else if (!(form is Wizard) || closeWizard && cancel.Enabled && cancel.Text != "Cancel")
                         form.Close();
+                    else if (closeWizard && DateTime.Now > end)
+                        form.Dispose();
                 }
             };
             timer.Start();
