@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Windows.Forms;
 using MixFirmware.Properties;
 
 namespace MixFirmware
@@ -47,8 +48,9 @@ namespace MixFirmware
         }
 
         /// <summary>
-        /// The wizard enters its first step before it is shown, so the check starts once the step
-        /// has a window: its results must reach the UI thread.
+        /// The wizard enters its first step before it is shown, so the check starts only once the
+        /// step's window is made: its results must reach the UI thread. The start is posted to
+        /// that thread, since the window may still be in the making while the step loads.
         /// </summary>
         public override void EnterStep()
         {
@@ -56,16 +58,10 @@ namespace MixFirmware
             ButtonBack.Enabled = false;
             labelStatus.Text = Resources.LoadingFile;
 
-            if (IsHandleCreated)
+            if (Created)
                 worker.RunWorkerAsync();
             else
-                HandleCreated += StartCheck;
-        }
-
-        void StartCheck(object sender, EventArgs e)
-        {
-            HandleCreated -= StartCheck;
-            worker.RunWorkerAsync();
+                Load += delegate { BeginInvoke(new MethodInvoker(worker.RunWorkerAsync)); };
         }
 
         /// <summary>

@@ -109,8 +109,18 @@ namespace MixFirmware.Tests
         /// </summary>
         public static T Modal<T>(Func<T> show)
         {
+            UiThread();
             using (Answer(true))
                 return show();
+        }
+
+        /// <summary>
+        /// Makes this thread a UI thread as in a host: xunit's own synchronization context would
+        /// run the workers' completions on the thread pool.
+        /// </summary>
+        public static void UiThread()
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         }
 
         /// <summary>

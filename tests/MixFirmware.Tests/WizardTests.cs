@@ -17,6 +17,7 @@ namespace MixFirmware.Tests
         [Fact]
         public void FullWizardStaysOnBrowseUntilTheFileChecksThenUpdates()
         {
+            Fixtures.UiThread();
             string dir = Fixtures.NewDir();
             string port = Fixtures.Port(dir);
             string archive = Fixtures.Archive(dir);
@@ -53,6 +54,7 @@ namespace MixFirmware.Tests
         [Fact]
         public void IntroWithoutInstrumentShowsErrorAndClose()
         {
+            Fixtures.UiThread();
             Wizard wizard = new Wizard(new DeltaInstrument(Path.Combine(Fixtures.NewDir(), "COM9"), null), null, false, null, Wizard.ShowSteps.All);
             wizard.Show();
             Button cancel = Find<Button>(wizard, "buttonCancel");
