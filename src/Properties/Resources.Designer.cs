@@ -215,7 +215,7 @@ namespace MixFirmware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} and {1} AMX files successfully updated..
+        ///   Looks up a localized string similar to {0} AMX files successfully updated..
         /// </summary>
         internal static string FirmwareUpdateCompleteAmx {
             get {
@@ -224,7 +224,7 @@ namespace MixFirmware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} and {1} CRB files successfully updated..
+        ///   Looks up a localized string similar to {0} CRB files successfully updated..
         /// </summary>
         internal static string FirmwareUpdateCompleteCrb {
             get {
