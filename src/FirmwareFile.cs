@@ -339,7 +339,7 @@ namespace MixFirmware
             // The index always comes from the in-memory stream.
             this.UpdateZipFile(updateZip, indexStream, null, IndexFile, true);
             // For a loaded package (AlreadyExists true), the stream extracted at load time is
-            // written. Otherwise the file at the path is opened, and an absent file is silently
+            // written. Otherwise the file at the path is read, and an absent file is silently
             // left out.
             this.UpdateZipFile(updateZip, this.SysStream, this.SysPath, SysFile, this.SysAlreadyExists);
             this.UpdateZipFile(updateZip, this.FpgaStream, this.FpgaPath, FpgaFile, FpgaAlreadyExists);
@@ -359,7 +359,8 @@ namespace MixFirmware
 
         /// <summary>
         /// With useStream true the given stream is used as is. With it false the file at path is
-        /// opened. The entry is skipped when that file is missing or the stream is null.
+        /// read into memory, so the file is not held open. The entry is skipped when that file is
+        /// missing or the stream is null.
         /// </summary>
         private void UpdateZipFile(ZipFile zip, Stream stream, string path, string name, bool useStream)
         {
@@ -369,7 +370,7 @@ namespace MixFirmware
                 {
                     return;
                 }
-                stream = new FileStream(path, FileMode.Open, FileAccess.Read);
+                stream = new MemoryStream(File.ReadAllBytes(path));
             }
             if (stream == null)
             {
@@ -396,90 +397,91 @@ namespace MixFirmware
             }
 
             FirmwareFile firmwareFile = new FirmwareFile();
-            ZipFile zip = ZipFile.Read(fileName);
-            MemoryStream archive = new MemoryStream();
-            // index.xml is mandatory. If it is missing, the indexer yields null and the resulting
-            // NullReferenceException leaves LoadZip uncaught.
-            zip[IndexFile].Extract(archive);
-            // Rewind so the XML reader starts at the beginning.
-            archive.Position = 0;
-
-            // Sys file
-            try
+            using (ZipFile zip = ZipFile.Read(fileName))
             {
-                // An absent entry makes Extract throw NullReferenceException, which is treated as
-                // the image not being present. A checksum failure throws IOException, which is not
-                // caught and aborts the whole load.
-                firmwareFile.SysStream = new MemoryStream();
-                zip[SysFile].Extract(firmwareFile.SysStream);
-                firmwareFile.SysStream.Position = 0;
-                if (!SRecordFile.IsValid(firmwareFile.SysStream))
+                MemoryStream archive = new MemoryStream();
+                // index.xml is mandatory. If it is missing, the indexer yields null and the resulting
+                // NullReferenceException leaves LoadZip uncaught.
+                zip[IndexFile].Extract(archive);
+                // Rewind so the XML reader starts at the beginning.
+                archive.Position = 0;
+
+                // Sys file
+                try
                 {
-                    throw new IOException("Checksum error occurred when reading system file.");
+                    // An absent entry makes Extract throw NullReferenceException, which is treated as
+                    // the image not being present. A checksum failure throws IOException, which is not
+                    // caught and aborts the whole load.
+                    firmwareFile.SysStream = new MemoryStream();
+                    zip[SysFile].Extract(firmwareFile.SysStream);
+                    firmwareFile.SysStream.Position = 0;
+                    if (!SRecordFile.IsValid(firmwareFile.SysStream))
+                    {
+                        throw new IOException("Checksum error occurred when reading system file.");
+                    }
+                    // CoreUpdate is set only after a valid system or FPGA image has been found.
+                    firmwareFile.CoreUpdate = true;
                 }
-                // CoreUpdate is set only after a valid system or FPGA image has been found.
-                firmwareFile.CoreUpdate = true;
-            }
-            catch (NullReferenceException)
-            {
-                firmwareFile.SysStream = null;
-            }
-
-            // Fpga file
-            try
-            {
-                firmwareFile.FpgaStream = new MemoryStream();
-                zip[FpgaFile].Extract(firmwareFile.FpgaStream);
-                firmwareFile.FpgaStream.Position = 0;
-                if (!SRecordFile.IsValid(firmwareFile.FpgaStream))
+                catch (NullReferenceException)
                 {
-                    throw new IOException("Checksum error occurred when reading FPGA file.");
+                    firmwareFile.SysStream = null;
                 }
-                firmwareFile.CoreUpdate = true;
-            }
-            catch (NullReferenceException)
-            {
-                firmwareFile.FpgaStream = null;
-            }
 
-            // Amx file
-            try
-            {
-                firmwareFile.AmxStream = new MemoryStream();
-                zip[AmxFile].Extract(firmwareFile.AmxStream);
-                firmwareFile.AmxStream.Position = 0;
-                if (!SRecordFile.IsValid(firmwareFile.AmxStream))
+                // Fpga file
+                try
+                {
+                    firmwareFile.FpgaStream = new MemoryStream();
+                    zip[FpgaFile].Extract(firmwareFile.FpgaStream);
+                    firmwareFile.FpgaStream.Position = 0;
+                    if (!SRecordFile.IsValid(firmwareFile.FpgaStream))
+                    {
+                        throw new IOException("Checksum error occurred when reading FPGA file.");
+                    }
+                    firmwareFile.CoreUpdate = true;
+                }
+                catch (NullReferenceException)
+                {
+                    firmwareFile.FpgaStream = null;
+                }
+
+                // Amx file
+                try
+                {
+                    firmwareFile.AmxStream = new MemoryStream();
+                    zip[AmxFile].Extract(firmwareFile.AmxStream);
+                    firmwareFile.AmxStream.Position = 0;
+                    if (!SRecordFile.IsValid(firmwareFile.AmxStream))
+                    {
+                        firmwareFile.AmxStream = null;
+                        throw new IOException("Checksum error occurred when reading AMX file.");
+                    }
+                }
+                catch (NullReferenceException)
                 {
                     firmwareFile.AmxStream = null;
-                    throw new IOException("Checksum error occurred when reading AMX file.");
                 }
-            }
-            catch (NullReferenceException)
-            {
-                firmwareFile.AmxStream = null;
-            }
 
-            // Crb file
-            try
-            {
-                firmwareFile.CrbStream = new MemoryStream();
-                zip[CrbFile].Extract(firmwareFile.CrbStream);
-                firmwareFile.CrbStream.Position = 0;
-                if (!SRecordFile.IsValid(firmwareFile.CrbStream))
+                // Crb file
+                try
+                {
+                    firmwareFile.CrbStream = new MemoryStream();
+                    zip[CrbFile].Extract(firmwareFile.CrbStream);
+                    firmwareFile.CrbStream.Position = 0;
+                    if (!SRecordFile.IsValid(firmwareFile.CrbStream))
+                    {
+                        firmwareFile.CrbStream = null;
+                        throw new IOException("Checksum error occurred when reading CRB file.");
+                    }
+                }
+                catch (NullReferenceException)
                 {
                     firmwareFile.CrbStream = null;
-                    throw new IOException("Checksum error occurred when reading CRB file.");
                 }
-            }
-            catch (NullReferenceException)
-            {
-                firmwareFile.CrbStream = null;
-            }
 
-            // The index is read after the images and before disposal, because calibration entries
-            // are extracted from this same open archive.
-            firmwareFile.ReadIndexXml(archive, zip);
-            zip.Dispose();
+                // The index is read after the images and before disposal, because calibration entries
+                // are extracted from this same open archive.
+                firmwareFile.ReadIndexXml(archive, zip);
+            }
 
             return firmwareFile;
         }

@@ -21,6 +21,7 @@ namespace MixFirmware
 
          Wizard wizard = new Wizard( instr, archive, serviceMode, log.Console, Wizard.ShowSteps.Upload );
          bool retVal = System.Windows.Forms.DialogResult.OK == wizard.ShowDialog( owner );
+         wizard.Dispose();
 
          instr.Close();
          return retVal;

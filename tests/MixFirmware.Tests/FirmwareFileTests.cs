@@ -55,6 +55,11 @@ namespace MixFirmware.Tests
             Assert.Equal(new[] { "0.xml", "1.xml" }, loaded.CalData.Select(cd => cd.FilePath));
             Assert.Equal(new[] { false, true }, loaded.CalData.Select(cd => cd.Overwrite));
             Assert.Equal("<Replaced/>", Encoding.UTF8.GetString(loaded.CalData[1].CalStream.ToArray()));
+
+            // A loaded package saved again keeps its calibration entries.
+            string again = Path.Combine(dir, "again.bin");
+            loaded.Save(again);
+            Assert.Equal("<Replaced/>", Encoding.UTF8.GetString(FirmwareFile.LoadZip(again).CalData[1].CalStream.ToArray()));
         }
 
         static FirmwareFileCaldata Entry(string xml, bool overwrite)
