@@ -242,7 +242,7 @@ namespace MixFirmware
             catch (Exception)
             {
                 // Failed to communicate with the XVU module. Either it's encrypted
-                // or it's not fitted, or there's something mended with the communication
+                // or it's not fitted, or there's something wrong with the communication
                 var result = DialogResult.No;
                 // Service mode and normal mode get different texts, but in both No is the default
                 // and only Yes lets the update proceed.
