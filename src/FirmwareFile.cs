@@ -399,12 +399,12 @@ namespace MixFirmware
             FirmwareFile firmwareFile = new FirmwareFile();
             using (ZipFile zip = ZipFile.Read(fileName))
             {
-                MemoryStream archive = new MemoryStream();
+                MemoryStream indexStream = new MemoryStream();
                 // index.xml is mandatory. If it is missing, the indexer yields null and the resulting
                 // NullReferenceException leaves LoadZip uncaught.
-                zip[IndexFile].Extract(archive);
+                zip[IndexFile].Extract(indexStream);
                 // Rewind so the XML reader starts at the beginning.
-                archive.Position = 0;
+                indexStream.Position = 0;
 
                 // Sys file
                 try
@@ -480,7 +480,7 @@ namespace MixFirmware
 
                 // The index is read after the images and before disposal, because calibration entries
                 // are extracted from this same open archive.
-                firmwareFile.ReadIndexXml(archive, zip);
+                firmwareFile.ReadIndexXml(indexStream, zip);
             }
 
             return firmwareFile;
