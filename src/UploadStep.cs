@@ -145,12 +145,12 @@ namespace MixFirmware
                     FirmwareUpdater.Run(Wizard.SystemVerifier.FileType, Wizard.SystemVerifier.FileName);
 
                     // Write back name of new fpga version
-                    string tmp = String.Format(Resources.FirmwareUpdateComplete, Instr.GetVersion());
+                    string message = String.Format(Resources.FirmwareUpdateComplete, Instr.GetVersion());
                     if (!String.IsNullOrEmpty(FirmwareUpdater.AmxVersion))
-                        tmp += Environment.NewLine + String.Format(Resources.FirmwareUpdateCompleteAmx, FirmwareUpdater.AmxVersion);
+                        message += Environment.NewLine + String.Format(Resources.FirmwareUpdateCompleteAmx, FirmwareUpdater.AmxVersion);
                     if (!String.IsNullOrEmpty(FirmwareUpdater.CrbVersion))
-                        tmp += Environment.NewLine + String.Format(Resources.FirmwareUpdateCompleteCrb, FirmwareUpdater.CrbVersion);
-                    SetStatus1(tmp);
+                        message += Environment.NewLine + String.Format(Resources.FirmwareUpdateCompleteCrb, FirmwareUpdater.CrbVersion);
+                    SetStatus1(message);
                     ControlInvoke(new ControlInvokeDelegate<string>(delegate { return ButtonCancel.Text = Resources.Finish; }));
                     // Set only on success. Wizard.OnClosing turns this into DialogResult.OK.
                     Wizard.Finished = true;
