@@ -10,13 +10,13 @@ using MixHardware;
 namespace MixFirmware
 {
     /// <summary>
-    /// Hosts the steps inside panelStep, with only the step at index StepCount visible. The Cancel
+    /// Hosts the steps inside panelStep, with only the step at index StepIndex visible. The Cancel
     /// button is the form's CancelButton, so Escape also starts a close.
     /// </summary>
     public class Wizard : XForm
     {
         List<WizardStep> Steps { get; set; }
-        int StepCount { get; set; }
+        int StepIndex { get; set; }
         private System.ComponentModel.IContainer components;
         private Button buttonNext;
         private Button buttonBack;
@@ -174,7 +174,7 @@ namespace MixFirmware
 
             buttonBack.Enabled = false;
             buttonNext.Enabled = false;
-            StepCount = 0;
+            StepIndex = 0;
 
             // Add the steps that should be added to the wizard.
             switch (showSteps)
@@ -213,24 +213,24 @@ namespace MixFirmware
         {
             foreach (var control in Steps)
                 ControlInvoke(new ControlInvokeDelegate<bool>(delegate { return control.Visible = false; }));
-            ControlInvoke(new ControlInvokeDelegate<bool>(delegate { return Steps[StepCount].Visible = true; }));
-            Steps[StepCount].EnterStep();
+            ControlInvoke(new ControlInvokeDelegate<bool>(delegate { return Steps[StepIndex].Visible = true; }));
+            Steps[StepIndex].EnterStep();
             // Read after the step's EnterStep, which may change CancelOk.
-            ControlInvoke(new ControlInvokeDelegate<bool>(delegate { return buttonCancel.Enabled = Steps[StepCount].CancelOk; }));
+            ControlInvoke(new ControlInvokeDelegate<bool>(delegate { return buttonCancel.Enabled = Steps[StepIndex].CancelOk; }));
         }
 
         protected override void OnClosing(CancelEventArgs e)
         {
             // Either check can keep the form open. The step's Closing runs first, so its side
             // effects happen even when CancelOk then vetoes the close.
-            if (!Steps[StepCount].Closing())
+            if (!Steps[StepIndex].Closing())
             {
                 e.Cancel = true;
                 return;
             }
             else
             {
-                e.Cancel = !Steps[StepCount].CancelOk;
+                e.Cancel = !Steps[StepIndex].CancelOk;
                 // Only a finished update yields OK. Any other close reports Cancel to the caller.
                 DialogResult = Finished ? DialogResult.OK : DialogResult.Cancel;
             }
@@ -241,11 +241,11 @@ namespace MixFirmware
         /// </summary>
         public void GoBack()
         {
-            Steps[StepCount].LeaveStep();
+            Steps[StepIndex].LeaveStep();
             // At the first step the index is clamped back to 0 and EnterStep is not called.
-            if (--StepCount < 0)
+            if (--StepIndex < 0)
             {
-                StepCount = 0;
+                StepIndex = 0;
                 return;
             }
             EnterStep();
@@ -283,11 +283,11 @@ namespace MixFirmware
             if (cancel)
                 return;
 
-            Steps[StepCount].LeaveStep();
+            Steps[StepIndex].LeaveStep();
             // At the last step Next clamps the index and does not re-enter the step.
-            if (++StepCount >= Steps.Count)
+            if (++StepIndex >= Steps.Count)
             {
-                StepCount = Steps.Count - 1;
+                StepIndex = Steps.Count - 1;
                 return;
             }
 
