@@ -255,7 +255,7 @@ namespace MixFirmware
             {
                 if (caldata.CalStream != null)
                 {
-                    XmlElement calDat = document.CreateElement("CalData");
+                    XmlElement calData = document.CreateElement("CalData");
                     XmlElement serial = document.CreateElement("Serial");
                     if (caldata.SerialMin != null)
                     {
@@ -265,29 +265,29 @@ namespace MixFirmware
                     {
                         serial.SetAttribute("max", caldata.SerialMax.ToString());
                     }
-                    calDat.AppendChild(serial);
+                    calData.AppendChild(serial);
                     // The element name carries the mode. ReadIndexXml checks Merge before Replace.
                     string replace = caldata.Overwrite ? "Replace" : "Merge";
 
-                    XmlElement calData = document.CreateElement(replace);
+                    XmlElement calFile = document.CreateElement(replace);
                     string calDataName = calCounter.ToString() + ".xml";
-                    calData.InnerXml = calDataName;
+                    calFile.InnerXml = calDataName;
                     caldata.NewFileName = calDataName;
-                    calDat.AppendChild(calData);
+                    calData.AppendChild(calFile);
 
                     if (caldata.Idax206)
                     {
                         XmlElement idax206 = document.CreateElement("Idax206");
-                        calDat.AppendChild(idax206);
+                        calData.AppendChild(idax206);
                     }
 
                     if (caldata.Idax300)
                     {
                         XmlElement idax300 = document.CreateElement("Idax300");
-                        calDat.AppendChild(idax300);
+                        calData.AppendChild(idax300);
                     }
 
-                    update.AppendChild(calDat);
+                    update.AppendChild(calData);
                     calCounter++;
                     onceHere = true;
                 }
