@@ -259,11 +259,11 @@ namespace MixFirmware
                     XmlElement serial = document.CreateElement("Serial");
                     if (caldata.SerialMin != null)
                     {
-                        serial.SetAttribute("min", caldata.SerialMin.ToString());
+                        serial.SetAttribute("min", caldata.SerialMin);
                     }
                     if (caldata.SerialMax != null)
                     {
-                        serial.SetAttribute("max", caldata.SerialMax.ToString());
+                        serial.SetAttribute("max", caldata.SerialMax);
                     }
                     calData.AppendChild(serial);
                     // The element name carries the mode. ReadIndexXml checks Merge before Replace.
